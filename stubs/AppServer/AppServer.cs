@@ -9,7 +9,8 @@ using System.ServiceModel;
 
 namespace AppServer
 {
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Under Mono a FaultException's text reaches the client only with IncludeExceptionDetailInFaults.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IKNmRdecbWCF
     {
         // The stored data packets of each provider, shared by all sessions.
