@@ -100,8 +100,9 @@ namespace KNmRdecbBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // The earlier channel is replaced without being closed. Reconnect relies on g_valueA
-            // and g_valueB being saved above.
+            // The earlier channel is aborted before it is replaced, so its session is not left
+            // open. Reconnect relies on g_valueA and g_valueB being saved above.
+            if (com != null) ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<IKNmRdecbWCF>(valueA, valueB).Channel);
         }
 

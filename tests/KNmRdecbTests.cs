@@ -1,6 +1,7 @@
 using AppServer;
 using KNmRdecbBD;
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Text;
@@ -107,8 +108,10 @@ public class KNmRdecbTests : IDisposable
         int records;
         object ownerData;
 
+        IClientChannel lost = (IClientChannel)typeof(KNmRdecb).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bridge);
         DropSessions();
         Assert.Equal("Ana", GetRecords(DBNull.Value, "", out records, out ownerData));
+        Assert.Equal(CommunicationState.Closed, lost.State);
         DropSessions();
         Assert.Equal(0, bridge.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
 
