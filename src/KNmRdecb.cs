@@ -21,7 +21,7 @@ namespace KNmRdecbBD
         /// Must be called before any other member, because every call goes through the channel
         /// created here.
         /// </summary>
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String serverAddress, String serviceName);
 
         /// <summary>
         /// Returns 1 on a login error with the text in p_txtError. Returns 0 on success, and also
@@ -63,8 +63,8 @@ namespace KNmRdecbBD
         private IKNmRdecbWCF com;
         private Object g_data_in, g_data_out;
         private String g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_serverAddress;
+        private string g_serviceName;
 
         /// <summary>
         /// The contract requires a session, so a new channel starts a new session without the
@@ -77,7 +77,7 @@ namespace KNmRdecbBD
         {
             // Uses the values saved by the last Set_Appserver call, so the new channel points at
             // the same server.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_serverAddress, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new COMException(g_Txterror);
@@ -96,14 +96,14 @@ namespace KNmRdecbBD
 
         #region General Members
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String serverAddress, String serviceName)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_serverAddress = serverAddress;
+            g_serviceName = serviceName;
             // The earlier channel is aborted before it is replaced, so its session is not left
-            // open. Reconnect relies on g_valueA and g_valueB being saved above.
+            // open. Reconnect relies on g_serverAddress and g_serviceName being saved above.
             if (com != null) ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IKNmRdecbWCF>(valueA, valueB).Channel);
+            com = (new ServiceWrapper<IKNmRdecbWCF>(serverAddress, serviceName).Channel);
         }
 
         #endregion
