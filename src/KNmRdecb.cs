@@ -361,9 +361,9 @@ namespace KNmRdecbBD
                 g_data_in = p_data_in; //Lo manda a un oobjeto de la clase para inicializar el servidor
                 // A value that is not object[] throws InvalidCastException here, which the last
                 // handler turns into a COMException.
-                object[] telin = (object[])p_data_in;
+                object[] arrPar = (object[])p_data_in;
                 object[] tmp;
-                int response = com.ProgramLogin(telin, out tmp, out p_txtError);
+                int response = com.ProgramLogin(arrPar, out tmp, out p_txtError);
                 p_data_out = (object)tmp;
                 // This is kept in the object alongside the input, but nothing shown here reads it.
                 g_data_out = p_data_out;
