@@ -103,7 +103,7 @@ namespace KNmRdecbBD
             // The earlier channel is aborted before it is replaced, so its session is not left
             // open. Reconnect relies on g_serverAddress and g_serviceName being saved above.
             if (com != null) ((IClientChannel)com).Abort();
-            com = (new ServiceWrapper<IKNmRdecbWCF>(serverAddress, serviceName).Channel);
+            com = new ServiceWrapper<IKNmRdecbWCF>(serverAddress, serviceName).Channel;
         }
 
         #endregion
@@ -364,7 +364,7 @@ namespace KNmRdecbBD
                 object[] arrPar = (object[])p_data_in;
                 object[] tmp;
                 int response = com.ProgramLogin(arrPar, out tmp, out p_txtError);
-                p_data_out = (object)tmp;
+                p_data_out = tmp;
                 // This is kept in the object alongside the input, but nothing shown here reads it.
                 g_data_out = p_data_out;
                 return response;
@@ -445,8 +445,7 @@ namespace KNmRdecbBD
         {
             try
             {
-                DateTime tmp = com.BuscarFechaServidor();
-                return tmp;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fault)
             {
@@ -541,8 +540,7 @@ namespace KNmRdecbBD
             try
             {
                 object[] arrPar = (object[])pDataIN;
-                int response = com.GenerarRMT(arrPar);
-                return response;
+                return com.GenerarRMT(arrPar);
             }
             catch (FaultException fault)
             {
@@ -658,8 +656,7 @@ namespace KNmRdecbBD
             {
                 object[] arrPar = (object[])pDataIn;
                 object[] tmp;
-                int response;
-                response = com.procesar(arrPar, out tmp, out pStError);
+                int response = com.procesar(arrPar, out tmp, out pStError);
                 pDataOut = tmp;
                 return response;
             }
@@ -691,8 +688,7 @@ namespace KNmRdecbBD
             {
                 object[] arrPar = (object[])pDataIn;
                 object[] tmp;
-                int response;
-                response = com.progreso(arrPar, out tmp, out pStError);
+                int response = com.progreso(arrPar, out tmp, out pStError);
                 pDataOut = tmp;
                 return response;
             }
