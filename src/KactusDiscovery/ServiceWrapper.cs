@@ -4,7 +4,8 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Makes the client channel of the contract T for the service serviceName on the server
-    /// serverAddress (host:port). The channel is a net.tcp one, whose transport session the contract needs.
+    /// serverAddress (host:port). The channel is a net.tcp one, whose transport session the
+    /// contract needs.
     /// </summary>
     public class ServiceWrapper<T>
     {
